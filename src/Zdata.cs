@@ -105,7 +105,7 @@ namespace zdata_repacker {
             for (int j = 0 ; j < FilesAmount ; j++) {
                 byte[] file_data = GetFileData(j);
                 // Files are named by index so that BubbleSort restores their order when packing.
-                File.WriteAllBytes(path + "\\" + j + ".inner_junk", file_data);
+                File.WriteAllBytes(Path.Combine(path, j + ".inner_junk"), file_data);
             }
         }
 
