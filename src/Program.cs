@@ -21,9 +21,9 @@ namespace zdata_repacker {
                     // The stream is opened only to check the file and to take its full path from
                     // Name. It is closed before the bytes are read.
                     FileStream cfile = new FileStream(args[1], FileMode.Open, FileAccess.Read);
-                    string file_patch = cfile.Name;
+                    string file_path = cfile.Name;
                     cfile.Close();
-                    byte[] file_data = File.ReadAllBytes(file_patch);
+                    byte[] file_data = File.ReadAllBytes(file_path);
                     Zdata res_zdata = new Zdata(file_data);
                     res_zdata.UnpackIntoDir(args[2]);
                 }
@@ -32,9 +32,9 @@ namespace zdata_repacker {
                     // FileMode.Create makes or truncates the target and yields its full path.
                     // SaveTo then writes it again.
                     FileStream cfile = new FileStream(args[2], FileMode.Create, FileAccess.Write);
-                    string file_patch = cfile.Name;
+                    string file_path = cfile.Name;
                     cfile.Close();
-                    res_zdata.SaveTo(file_patch);
+                    res_zdata.SaveTo(file_path);
                 }
             }
         }
