@@ -90,12 +90,11 @@ namespace zdata_repacker {
         public uint GetFileSize(int index) {
             uint file_addr = GetFileAddr(index);
             // The last file runs to the end of Data, so it includes any trailing zero padding.
-            uint file_end = (uint)(index < FilesAmount ? GetFileAddr(index + 1) : (uint)Data.Length);
+            uint file_end = index < FilesAmount ? GetFileAddr(index + 1) : (uint)Data.Length;
             return (file_end - file_addr);
         }
         public byte[] GetFileData(int index) {
-            byte[] res = CommonFunctions.GetRangeFrom(Data, (int)GetFileAddr(index), (int)GetFileSize(index));
-            return res;
+            return CommonFunctions.GetRangeFrom(Data, (int)GetFileAddr(index), (int)GetFileSize(index));
         }
 
 
